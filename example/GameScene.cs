@@ -105,6 +105,7 @@ public static class GameScene {
         player.swordHandAnchor = Make("Sword Hand Anchor", position + new Vector3(0.6f, 0, 0), obj.transform).transform;
         var healthBar = Make("Health Bar", position + new Vector3(0, 1, 0), obj.transform);
         player.slider = healthBar.AddComponent<Slider>();
+        player.slider.value = 1f;
         healthBar.AddComponent<Billboard>();
         player.DodgeSound = obj.AddComponent<AudioSource>();
         player.PlayerDeathSound = obj.AddComponent<AudioSource>();

@@ -77,8 +77,6 @@ namespace UnityEngine {
         public static Vector3 operator *(Vector3 v, float f) => new Vector3(v.x * f, v.y * f, v.z * f);
         public static Vector3 operator *(float f, Vector3 v) => v * f;
         public static Vector3 operator /(Vector3 v, float f) => new Vector3(v.x / f, v.y / f, v.z / f);
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
 
     public struct Quaternion {
@@ -193,26 +191,26 @@ namespace UnityEngine {
 
     /// <summary>Linear between its keys, clamped to the first and last.</summary>
     public class AnimationCurve {
-        public Keyframe[] keys;
+        readonly Keyframe[] _keys;
 
         public AnimationCurve(params Keyframe[] keys) {
-            this.keys = keys.OrderBy(k => k.time).ToArray();
+            _keys = keys.OrderBy(k => k.time).ToArray();
         }
 
         public float Evaluate(float time) {
-            if (keys.Length == 0) {
+            if (_keys.Length == 0) {
                 return 0f;
             }
-            if (time <= keys[0].time) {
-                return keys[0].value;
+            if (time <= _keys[0].time) {
+                return _keys[0].value;
             }
-            for (var i = 1; i < keys.Length; ++i) {
-                if (time <= keys[i].time) {
-                    var previous = keys[i - 1];
-                    return previous.value + (keys[i].value - previous.value) * (time - previous.time) / (keys[i].time - previous.time);
+            for (var i = 1; i < _keys.Length; ++i) {
+                if (time <= _keys[i].time) {
+                    var previous = _keys[i - 1];
+                    return previous.value + (_keys[i].value - previous.value) * (time - previous.time) / (_keys[i].time - previous.time);
                 }
             }
-            return keys[keys.Length - 1].value;
+            return _keys[_keys.Length - 1].value;
         }
     }
 

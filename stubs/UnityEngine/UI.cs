@@ -17,7 +17,7 @@ namespace UnityEngine.UI {
     }
 
     public class Slider : Component {
-        public float value = 1f;
+        public float value;
     }
 }
 
