@@ -224,7 +224,8 @@ public class GameTests {
         Step(1);
         var moved = (Vector2)rat.transform.position - before;
         Assert.Equal(0.06f, moved.magnitude, 3);
-        Assert.Equal(0f, Vector2.Angle(moved, Vector2.right) % 45f, 1);
+        var heading = Vector2.Angle(moved, Vector2.right);
+        Assert.Equal(Math.Round(heading / 45) * 45, heading, 1);
         Assert.True(Vector2.Angle(moved, (Vector2)target.transform.position - before) <= 22.5f);
         Assert.Equal(moved.x < 0 ? -1f : 1f, rat.AgentSprite.transform.forward.z, 3);
 
