@@ -16,13 +16,12 @@ public class AgentKiller : MonoBehaviour {
     private void OnTriggerEnter2D(Collider2D other) {
 
         var agentMovement = other.GetComponent<AgentMovement>();
-        if (agentMovement == null) {
+        // An agent already dying is neither killed nor counted again.
+        if (agentMovement == null || agentMovement.IsDying) {
             return;
         }
         agentMovement.KillAgent();
 
-        // Runs once per trigger entry, so an agent entering twice before it is destroyed is
-        // counted twice.
         WaveManager.KillAnAgent();
     }
 }

@@ -89,7 +89,10 @@ public class AgentMovement : MonoBehaviour {
     [Tooltip("This many seconds will pass between the start of the agent's death animation and the destruction of the agent's GameObject.")]
     public float TimeBeforeDestroy;
 
+    public bool IsDying { get { return _deathRoutine != null; } }
+
     public void KillAgent() {
+        StopCoroutine(_attackRoutine);
         AgentAnimator.SetTrigger(DeathTrigger);
         Instantiate(GibsPrefab, AgentRigidbody.position, Quaternion.identity, GibsParent);
         // A non-null _deathRoutine is what stops FixedUpdate from moving a dying agent.
@@ -109,10 +112,9 @@ public class AgentMovement : MonoBehaviour {
             return;
         }
         
-        // With no living player, the agent targets its own position and keeps whatever direction
-        // is nearest to a zero vector.
+        // With no living player, the agent targets its own position and stands still.
         var target = getClosestTarget() ?? transform;
-        var direction = getBestDirection(target.position);
+        var direction = target == transform ? Vector2.zero : getBestDirection(target.position);
         AgentRigidbody.MovePosition(AgentRigidbody.position + Speed * direction * Time.fixedDeltaTime);
     }
 

@@ -52,6 +52,8 @@ public class CameraTracking : MonoBehaviour
 
             }
             targetPos /= targets.Length;
+            // Only x and y follow the targets; the camera keeps its own depth in front of them.
+            targetPos.z = transform.position.z;
 
             // Orthographic size is half the visible height, so half the width is divided by the
             // aspect; e.g. a width of 16 at aspect 2 gives 4.

@@ -100,14 +100,14 @@ public class SwordHand : MonoBehaviour
 
     private void CheckForPlayer()
     {
-        var results = Physics2D.OverlapBoxAll(boxCollider.transform.position, boxCollider.size, Mathf.Atan2(transform.up.x, transform.up.z) * Mathf.Rad2Deg);
+        var results = Physics2D.OverlapBoxAll(boxCollider.transform.position, boxCollider.size, Mathf.Atan2(-transform.up.x, transform.up.y) * Mathf.Rad2Deg);
         foreach (var result in results) {
             // Stops after the first player found, so only one receives the sword.
             if (!isHeld)
             {
                 var playerCharacter = result.GetComponent<PlayerCharacter>();
 
-                if (playerCharacter != null)
+                if (playerCharacter != null && playerCharacter.IsAlive)
                 {
                     GiveSword(playerCharacter);
                 }

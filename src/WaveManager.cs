@@ -179,7 +179,10 @@ public class WaveManager : MonoBehaviour {
     IEnumerator waitForNextWave() {
         yield return new WaitForSeconds(TimeBetweenWaves);
 
-        StartNextWave();
+        // Once every player has been killed, no new wave starts.
+        if (_playersKilled < PlayersToFollow.Length) {
+            StartNextWave();
+        }
     }
 
     /// <summary>

@@ -209,8 +209,14 @@ public class GameTests {
         TakeSword(p[0]);
         Step(50);
         Assert.Equal(96, p[0].currentHealth);
+        GameScene.Sword.throwSpeed = 3;
+        p[1].Damage(100);
+        Put(p[1], 3.5f, 3);
         p[0].Damage(100);
         Assert.False(p[0].IsHoldingSword);
+        Assert.Null(GameScene.Sword.transform.parent);
+        Step(55);
+        Assert.False(p[1].IsHoldingSword);
         Assert.Null(GameScene.Sword.transform.parent);
     }
 
@@ -229,6 +235,7 @@ public class GameTests {
         Assert.True(Vector2.Angle(moved, (Vector2)target.transform.position - before) <= 22.5f);
         Assert.Equal(moved.x < 0 ? -1f : 1f, rat.AgentSprite.transform.forward.z, 3);
 
+        Put(p[0], rat.transform.position.x, rat.transform.position.y);
         rat.KillAgent();
         Assert.Equal("Die", rat.AgentAnimator.trigger);
         Assert.Equal(1, GameScene.Waves.GibsParent.childCount);
@@ -237,6 +244,7 @@ public class GameTests {
         Assert.Equal(before + moved, (Vector2)rat.transform.position);
         Step(30);
         Assert.False(rat);
+        Assert.Equal(100, p[0].currentHealth);
     }
 
     [Fact]
@@ -370,7 +378,7 @@ public class GameTests {
         Put(p[1], 10, -1);
         Step(1);
         var camera = Camera.main;
-        Assert.Equal(Vector2.zero, (Vector2)camera.transform.position);
+        Assert.Equal(new Vector3(0, 0, -10), camera.transform.position);
         Assert.Equal(10 / camera.aspect + 2, camera.orthographicSize, 3);
         Put(p[0], 1, 6);
         Put(p[1], 1, -6);
