@@ -63,10 +63,10 @@ public class SwordHand : MonoBehaviour
                 // A sword landing outside the bounds is moved to the centre of the bounds.
                 if (transform.position.x < MinX || transform.position.x > MaxX || transform.position.y < MinY || transform.position.y > MaxY)
                 {
-                    float playerX = (MinX + MaxX) / 2;
-                    float playerY = (MinY + MaxY) / 2;
+                    float centerX = (MinX + MaxX) / 2;
+                    float centerY = (MinY + MaxY) / 2;
 
-                    transform.position = new Vector2(playerX, playerY);
+                    transform.position = new Vector2(centerX, centerY);
                 }
 
             }
