@@ -164,12 +164,12 @@ public class AgentMovement : MonoBehaviour {
         // then if we are not moving down-left, or we are not moving left, or we are not moiving down
         // we want to calculate which of those three directions are best
 
-        bool shouldRecalculate = false;
+        bool keepCurrentDir = false;
 
         if (_currentDir == DOWN_LEFT) {
             if (AgentRigidbody.position.x > target.x) {
                 if (AgentRigidbody.position.y > target.y) {
-                    shouldRecalculate = true;
+                    keepCurrentDir = true;
                 }
             }
         }
@@ -177,7 +177,7 @@ public class AgentMovement : MonoBehaviour {
         if (_currentDir == UP_LEFT) {
             if (AgentRigidbody.position.x > target.x) {
                 if (AgentRigidbody.position.y < target.y) {
-                    shouldRecalculate = true;
+                    keepCurrentDir = true;
                 }
             }
         }
@@ -185,7 +185,7 @@ public class AgentMovement : MonoBehaviour {
         if (_currentDir == DOWN_RIGHT) {
             if (AgentRigidbody.position.x < target.x) {
                 if (AgentRigidbody.position.y > target.y) {
-                    shouldRecalculate = true;
+                    keepCurrentDir = true;
                 }
             }
         }
@@ -193,39 +193,39 @@ public class AgentMovement : MonoBehaviour {
         if (_currentDir == UP_RIGHT) {
             if (AgentRigidbody.position.x < target.x) {
                 if (AgentRigidbody.position.y < target.y) {
-                    shouldRecalculate = true;
+                    keepCurrentDir = true;
                 }
             }
         }
 
         if (_currentDir == LEFT) {
             if (AgentRigidbody.position.x > target.x) {
-                shouldRecalculate = true;
+                keepCurrentDir = true;
             }
         }
 
         if (_currentDir == RIGHT) {
             if (AgentRigidbody.position.x < target.x) {
-                shouldRecalculate = true;
+                keepCurrentDir = true;
             }
         }
 
         if (_currentDir == DOWN) {
             if (AgentRigidbody.position.y > target.y) {
-                shouldRecalculate = true;
+                keepCurrentDir = true;
             }
         }
 
         if (_currentDir == UP) {
             if (AgentRigidbody.position.y < target.y) {
-                shouldRecalculate = true;
+                keepCurrentDir = true;
             }
         }
 
         // The true branch keeps the current heading while the target still lies on the side it is
         // heading toward; only once it has been passed is a new heading chosen, which avoids
         // jitter between neighbouring directions.
-        if (shouldRecalculate) {
+        if (keepCurrentDir) {
             return s_directions[_currentDir];
         }
 
