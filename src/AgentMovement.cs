@@ -143,7 +143,7 @@ public class AgentMovement : MonoBehaviour {
         for (var i = 0; i < PlayersToFollow.Length; ++i) {
             if (PlayersToFollow[i].IsAlive) {
                 // Squared distance is enough for ranking and avoids a square root per player.
-                var dist = Vector2.SqrMagnitude(PlayersToFollow[i].transform.position - (Vector3)(AgentRigidbody.position));
+                var dist = Vector2.SqrMagnitude(PlayersToFollow[i].transform.position - (Vector3)AgentRigidbody.position);
                 if (dist < closestDist) {
                     closestDist = dist;
                     closestTarget = PlayersToFollow[i];

@@ -231,7 +231,7 @@ public class PlayerCharacter : MonoBehaviour
 
         // The slider divides by 100, not maxHeatlh, so it reads correctly only while the maximum
         // is 100.
-        slider.value = (float)currentHealth/100f;
+        slider.value = currentHealth/100f;
     }
 
     public void Heal(int amount)
@@ -245,7 +245,7 @@ public class PlayerCharacter : MonoBehaviour
             isHealing = false;
         }
 
-        slider.value = (float)currentHealth/100f;
+        slider.value = currentHealth/100f;
 
     }
 
